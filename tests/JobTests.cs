@@ -16,11 +16,17 @@ public class JobTests
     private static readonly MBSubModuleBase Module;
     private static readonly CampaignGameStarter Starter;
     private static readonly ItemRoster Inventory;
+    private static readonly NorvoNia.Config ConfigAfterEmptyFile;
 
     static JobTests()
     {
         string folder = Path.GetDirectoryName(typeof(SubModule).Assembly.Location);
-        File.WriteAllText(Path.Combine(folder, "config.json"), "{ \"itemDropChance\": 1, \"relationPenalty\": 7 }");
+        string config = Path.Combine(folder, "config.json");
+        File.WriteAllText(config, "");
+        GameHost.LoadModule(folder);
+        ConfigAfterEmptyFile = SubModule.Config;
+        new Harmony("torvazo.training").UnpatchAll("torvazo.training");
+        File.WriteAllText(config, "{ \"itemDropChance\": 1, \"relationPenalty\": 7 }");
         Console.SetOut(Output);
         Hero.MainHero = new Hero();
         PartyBase.MainParty = new PartyBase { LeaderHero = Hero.MainHero };
@@ -45,6 +51,13 @@ public class JobTests
         Assert.Equal(1f, SubModule.Config.ItemDropChance);
         Assert.Equal(7, SubModule.Config.RelationPenalty);
         Assert.NotEmpty(Harmony.GetPatchInfo(typeof(KillCharacterAction).GetMethod("ApplyByExecution")).Postfixes);
+    }
+
+    [Fact]
+    public void Load_with_unreadable_config_keeps_shipped_values()
+    {
+        Assert.Equal(0.5f, ConfigAfterEmptyFile.ItemDropChance);
+        Assert.Equal(10, ConfigAfterEmptyFile.RelationPenalty);
     }
 
     [Fact]

@@ -135,7 +135,7 @@ namespace BrileRa
                 {
                     // rand.Next(100) / 100d lies between 0.00 and 0.99, so a chance of 1.0 or more
                     // takes every filled slot.
-                    if (rand.Next(100) / 100d <= SubModule.Config.ItemDropChance)
+                    if (rand.Next(100) / 100d < SubModule.Config.ItemDropChance)
                     {
                         // One copy per slot goes to the player's party inventory; the captive's
                         // equipment element is only read here.

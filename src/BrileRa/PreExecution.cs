@@ -31,7 +31,7 @@ namespace BrileRa
                     if (slot.Item != null)
                     {
                         // Same roll as the naked release, using the shared ItemDropChance setting.
-                        if (rand.Next(100) / 100d <= SubModule.Config.ItemDropChance)
+                        if (rand.Next(100) / 100d < SubModule.Config.ItemDropChance)
                         {
                             roster.AddToCounts(slot.Item, 1, true);
                             InformationManager.DisplayMessage(new InformationMessage(string.Format("{0} stolen!", slot.Item.Name)));

@@ -12,7 +12,8 @@ namespace BrileRa
     public class SubModule : MBSubModuleBase
     {
         private static readonly string ConfigFilePath;
-        public static Config Config { get; private set; }
+        // The shipped settings' values stand until a readable settings file replaces them.
+        public static Config Config { get; private set; } = new Config { ItemDropChance = 0.5f, RelationPenalty = 10 };
 
         static SubModule()
         {
@@ -38,9 +39,9 @@ namespace BrileRa
             {
                 try
                 {
-                    // Any read or parse failure is swallowed, leaving Config at its previous
-                    // value.
-                    Config = JsonConvert.DeserializeObject<Config>(File.ReadAllText(ConfigFilePath));
+                    // Any read or parse failure is swallowed, and an empty file reads as null,
+                    // leaving Config at its previous value.
+                    Config = JsonConvert.DeserializeObject<Config>(File.ReadAllText(ConfigFilePath)) ?? Config;
                 }
                 catch
                 {

@@ -1,10 +1,8 @@
 using Helpers;
-using BrileRa;
 using System;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.Core;
-using static TaleWorlds.CampaignSystem.ConversationSentence;
 
 namespace BrileRa
 {

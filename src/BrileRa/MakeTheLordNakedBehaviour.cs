@@ -124,7 +124,6 @@ namespace BrileRa
             // independent roll.
             for (int i = 0; i < 12; i++)
             {
-                ItemRoster roster = PartyBase.MainParty.ItemRoster;
                 EquipmentElement slot = Hero.OneToOneConversationHero.BattleEquipment[i];
 
                 // Empty slots are skipped, so a hero with no gear yields nothing and shows no
@@ -137,7 +136,7 @@ namespace BrileRa
                     {
                         // One copy per slot goes to the player's party inventory; the captive's
                         // equipment element is only read here.
-                        roster.AddToCounts(slot.Item, 1, true);
+                        PartyBase.MainParty.ItemRoster.AddToCounts(slot.Item, 1, true);
                         InformationManager.DisplayMessage(new InformationMessage(slot.Item.Name.ToString() + " stolen!"));
                     }
                 }

@@ -25,7 +25,6 @@ namespace BrileRa
 
                 for (int i = 0; i < 12; i++)
                 {
-                    ItemRoster roster = PartyBase.MainParty.ItemRoster;
                     EquipmentElement slot = victim.BattleEquipment[i];
 
                     if (slot.Item != null)
@@ -33,7 +32,7 @@ namespace BrileRa
                         // Same roll as the naked release, using the shared ItemDropChance setting.
                         if (rand.Next(100) / 100d < SubModule.Config.ItemDropChance)
                         {
-                            roster.AddToCounts(slot.Item, 1, true);
+                            PartyBase.MainParty.ItemRoster.AddToCounts(slot.Item, 1, true);
                             InformationManager.DisplayMessage(new InformationMessage(string.Format("{0} stolen!", slot.Item.Name)));
                         }
                     }

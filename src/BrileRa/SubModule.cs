@@ -24,10 +24,9 @@ namespace BrileRa
 
         protected override void OnGameStart(Game game, IGameStarter gameStarterObject)
         {
-            var campaign = game.GameType as Campaign;
             // The behaviour is added for campaign games alone; other game types get no dialog
             // lines.
-            if (campaign != null)
+            if (game.GameType is Campaign)
             {
                 ((CampaignGameStarter)gameStarterObject).AddBehavior(new MakeTheLordNakedBehaviour());
             }
